@@ -142,7 +142,7 @@ namespace SynoFen
                     {
                         error = DeleteInfFileProc(strVersion, files[i]);
 
-                        LogWriter.WriteLine(String.Format("Delete Inf File!! Error code: 0x{0} : {1}", error, files[i]), silentFlag, debugFlag);
+                        LogWriter.WriteLine(String.Format("Delete Inf File!! Error code: 0x{0:X} : {1}", error, files[i]), silentFlag, debugFlag);
                         if (wkError == 0 && error != 0)
                         {
                             wkError = error;
