@@ -163,8 +163,8 @@ namespace SynoFen.Tests
             Assert.Contains("OS Check Error : Invalid OS version!!", Log());
             Assert.DoesNotContain("would restart", output);
 
-            // The scanner's port held by another program.
-            using (Process holder = Process.Start(new ProcessStartInfo("flock", "\"" + Path.Combine(win, "COM3") + "\" -c \"echo held; sleep 60\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            // The scanner's port held by another program, until its input ends.
+            using (Process holder = Process.Start(new ProcessStartInfo("flock", "\"" + Path.Combine(win, "COM3") + "\" -c \"echo held; read line\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true }))
             {
                 holder.StandardOutput.ReadLine();
                 try
@@ -174,7 +174,8 @@ namespace SynoFen.Tests
                 }
                 finally
                 {
-                    holder.Kill();
+                    holder.StandardInput.Close();
+                    holder.WaitForExit();
                 }
             }
             Assert.False(Directory.Exists(Key(@"SYSTEM\CurrentControlSet\services\OptoPortService")));
