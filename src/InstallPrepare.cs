@@ -362,7 +362,10 @@ namespace SynoFen
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message, @"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (!silentFlag)
+                {
+                    MessageBox.Show(e.Message, @"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 log.WriteLine(output, silentFlag, debugFlag);
                 log.WriteLine(@"OS Check Error : Exception : " + e.Message, silentFlag, debugFlag);
                 return 0x50000004;

@@ -98,6 +98,7 @@ namespace SynoFen.Tests
         public void SilentInstallReplacesOldPackagesAndForgetsUnpluggedScanners()
         {
             File.WriteAllText(Inf("oem4.inf"), "[Models]\n%Old%=Old_Install,USB\\VID_065A&PID_0009\n");
+            File.Copy(Inf("oem4.inf"), Inf("oem4.PNF"));
             File.WriteAllText(Inf("oem5.inf"), "[Models]\n%Other%=Other_Install,USB\\VID_1234&PID_0001\n");
             Seed(Plugged);
             Seed(Unplugged);
@@ -106,6 +107,7 @@ namespace SynoFen.Tests
             Assert.Equal(0, Run("/s", out output));
 
             Assert.False(File.Exists(Inf("oem4.inf")));
+            Assert.False(File.Exists(Inf("oem4.PNF")));
             Assert.True(File.Exists(Inf("oem5.inf")));
             Assert.Contains("AddService=OptoPortService", File.ReadAllText(Inf("oem0.inf")));
             Assert.True(Directory.Exists(Key(@"SYSTEM\CurrentControlSet\services\OptoPortService")));
@@ -162,6 +164,11 @@ namespace SynoFen.Tests
             Assert.Equal(0x50000004 & 0xFF, Run("/s /r", out output));
             Assert.Contains("OS Check Error : Invalid OS version!!", Log());
             Assert.DoesNotContain("would restart", output);
+
+            // A version WMI gives that can't be read: no message box, as the run is silent.
+            File.WriteAllText(Path.Combine(win, "Win32_OperatingSystem.txt"), "Caption=Microsoft Windows 10 Pro\nVersion=10.x\nOSArchitecture=64-bit\nProductType=1\n");
+            Assert.Equal(0x50000004 & 0xFF, Run("/s", out output));
+            Assert.Contains("OS Check Error : Exception", Log());
 
             // The scanner's port held by another program, until its input ends.
             using (Process holder = Process.Start(new ProcessStartInfo("flock", "\"" + Path.Combine(win, "COM3") + "\" -c \"echo held; read line\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true }))

@@ -1,7 +1,7 @@
 // Stand-in for devcon.exe under Mono, with the two commands the installer runs:
 // "-f dp_delete NAME" removes the published package NAME (and its .PNF) from the inf folder of
 // the stand-in Windows folder; "remove @ID" deletes the device entry HKLM\...\Enum\ID.
-// Both exit 0, or 2 when there is nothing to remove.
+// Both exit 0, or 2 when there is nothing to remove or NAME is not an .inf name.
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -13,7 +13,7 @@ static class Program
         if (args.Length == 3 && args[0] == "-f" && args[1].ToLower() == "dp_delete")
         {
             string inf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\inf", args[2]);
-            if (!File.Exists(inf))
+            if (!File.Exists(inf) || Path.GetExtension(inf).ToLower() != ".inf")
             {
                 return 2;
             }
