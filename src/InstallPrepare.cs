@@ -290,6 +290,8 @@ namespace SynoFen
                     }
                 }
             }
+            mngObjs.Dispose();
+            mngCls.Dispose();
             // Never returns null. With no matches the caller gets a zero-length array and can read
             // Length directly.
             if (_tmp.Count > 0)

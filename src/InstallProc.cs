@@ -458,10 +458,9 @@ namespace SynoFen
             }
             try
             {
-                // DeleteSubKeyTree throws if the key is absent. If optousb is missing, optovcm in
-                // that control set is not tried.
-                wkRegKey.DeleteSubKeyTree("optousb");
-                wkRegKey.DeleteSubKeyTree("optovcm");
+                // An absent key is skipped, so optovcm is deleted even when optousb is missing.
+                wkRegKey.DeleteSubKeyTree("optousb", false);
+                wkRegKey.DeleteSubKeyTree("optovcm", false);
                 LogWriter.WriteLine("DeleteOldRegistry OK : " + reg, silentFlag, debugFlag);
             }
             catch (Exception er)
@@ -542,12 +541,11 @@ namespace SynoFen
                     {
                         continue;
                     }
-                    publisher = (string)appKey.GetValue("Publisher");
-                    name = (string)appKey.GetValue("DisplayName");
-                    version = (string)appKey.GetValue("DisplayVersion");
-                    // The (string) casts throw on a non-string value. This ends the whole scan and
-                    // deletes nothing.
-                    string uninstallString = (string)appKey.GetValue("UninstallString");
+                    // A value that is not a string reads as null.
+                    publisher = appKey.GetValue("Publisher") as string;
+                    name = appKey.GetValue("DisplayName") as string;
+                    version = appKey.GetValue("DisplayVersion") as string;
+                    string uninstallString = appKey.GetValue("UninstallString") as string;
                     appKey.Close();
                     // Exact, case-sensitive match on the three publisher spellings. Any other
                     // spelling is left in place.
@@ -568,12 +566,19 @@ namespace SynoFen
                 // List内の登録キーを全て削除
                 for (int i = 0; i < list.Count; i += 2)
                 {
-                    // Steps by 2 over the pairs. One failed delete skips every remaining entry,
-                    // because the catch is outside the loop.
+                    // Steps by 2 over the pairs. A failed delete is logged, and the next entry is
+                    // tried.
                     LogWriter.WriteLine("Delete Start : " + list[i+1], silentFlag, debugFlag);
-                    Registry.LocalMachine.DeleteSubKeyTree(list[i]);
-                    LogWriter.WriteLine("DeleteUninstallRegistry OK", silentFlag, debugFlag);
-                    found = true;
+                    try
+                    {
+                        Registry.LocalMachine.DeleteSubKeyTree(list[i]);
+                        LogWriter.WriteLine("DeleteUninstallRegistry OK", silentFlag, debugFlag);
+                        found = true;
+                    }
+                    catch (Exception er)
+                    {
+                        LogWriter.WriteLine("DeleteUninstallRegistry Error :" + er.Message, silentFlag, debugFlag);
+                    }
                 }
                 if (found == false)
                 {
@@ -623,6 +628,8 @@ namespace SynoFen
                     deviceList.Add(wkDeviceID);
                 }
             }
+            manageObjCol.Dispose();
+            mcPnPEntity.Dispose();
 
             return deviceList;
         }
