@@ -123,7 +123,8 @@ namespace SynoFen
 
         /// <summary>
         /// Removes every driver package in the Windows inf folder whose .inf file contains one of
-        /// the scanner VID/PID strings. Returns 0, or the first non-zero devcon result.
+        /// the scanner VID/PID strings (devcon takes the .inf name, and removes its .PNF with it).
+        /// Returns 0, or the first non-zero devcon result.
         /// Later failures are only logged.
         /// </summary>
         public int DeleteInfFile(string strVersion)
@@ -137,14 +138,9 @@ namespace SynoFen
                 {
                     // A file that contains both IDs is found once per ID, so devcon is run on it
                     // twice.
-                    ReadOnlyCollection<string> files = FileSystem.FindInFiles(infPath, id, false, Microsoft.VisualBasic.FileIO.SearchOption.SearchAllSubDirectories, "*.inf", "*.PNF");
+                    ReadOnlyCollection<string> files = FileSystem.FindInFiles(infPath, id, false, Microsoft.VisualBasic.FileIO.SearchOption.SearchAllSubDirectories, "*.inf");
                     for (int i = 0; i < files.Count; i++)
                     {
-                        // devcon takes the package's .inf name, and removes its .PNF with it.
-                        if (Path.GetExtension(files[i]).Equals(".PNF", StringComparison.OrdinalIgnoreCase))
-                        {
-                            continue;
-                        }
                         error = DeleteInfFileProc(strVersion, files[i]);
 
                         LogWriter.WriteLine(String.Format("Delete Inf File!! Error code: 0x{0:X} : {1}", error, files[i]), silentFlag, debugFlag);
