@@ -365,7 +365,7 @@ namespace SynoFen
             string deviceIdPrefix = regKey.Substring(idIndex);
             string removeID;
             bool delFlag;
-            string logArrguments = "";
+            string logArguments = "";
             if (null == wkRegKey) {
                 LogWriter.WriteLine("Error er = DeleteUsbRegistry No exist", silentFlag, debugFlag);
                 return noError;
@@ -398,7 +398,7 @@ namespace SynoFen
                             // hardware ID. The entry is removed by devcon, not by writing the
                             // registry.
                             pinfo.Arguments = "remove @\"" + removeID + "\"";
-                            logArrguments = pinfo.Arguments;
+                            logArguments = pinfo.Arguments;
                             LogWriter.WriteLine("Devcon +", silentFlag, debugFlag);
                             Process process = Process.Start(pinfo);
                             {
@@ -420,7 +420,7 @@ namespace SynoFen
                 {
                     MessageBox.Show(er.ToString(), "Exception DeleteUsbRegistry", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
-                LogWriter.WriteLine("DeleteUsbRegistry Error =" + er.Message + ": devcon command = " + logArrguments, silentFlag, debugFlag);
+                LogWriter.WriteLine("DeleteUsbRegistry Error =" + er.Message + ": devcon command = " + logArguments, silentFlag, debugFlag);
             }
             finally
             {

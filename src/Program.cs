@@ -90,7 +90,7 @@ namespace SynoFen
             int error = 0;
             InstallPrepare setUp = new InstallPrepare(silentFlag, debugFlag, uninstallFlag);
             _serialPort = new SerialPort();
-            String portName = "";
+            String output = "";
             String verInfo = "";
             bool bit64 = false;
             if (uninstallFlag == false)
@@ -102,7 +102,7 @@ namespace SynoFen
                     return error;
                 }
             }
-            error = setUp.Start(_serialPort, ref portName, ref verInfo, ref bit64);
+            error = setUp.Start(_serialPort, ref output, ref verInfo, ref bit64);
 
             // Only 0 from setup continues. Any other setup code is returned unchanged.
             switch (error)
