@@ -27,9 +27,9 @@ namespace SynoFen
         const string DevconExe = "\\devcon.exe";
 
         const int OPTO_INF = 0;
-        const int OPTO_SYS = 1;
-        const int OPTO_CAT = 2;
-        const int OPTO_DLL = 3;
+        const int OPTO_SYS = 3;
+        const int OPTO_CAT = 1;
+        const int OPTO_DLL = 2;
         const int DEVCON_EXE = 4;
         const int FILE_MAX = 5;
 
