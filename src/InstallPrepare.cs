@@ -348,7 +348,7 @@ namespace SynoFen
                     // OSArchitecture is read as text such as "64-bit" or "32-bit". Only its first
                     // two characters are parsed, so "64-bit" sets bit64 to true and "32-bit" sets
                     // it to false.
-                    bit64 = int.Parse(os.Substring( 0, 2)) == 64 ? true : false;
+                    bit64 = int.Parse(os.Substring( 0, 2)) == 64;
                     output += os + "\r\n";
 
                     // Product type

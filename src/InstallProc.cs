@@ -380,7 +380,7 @@ namespace SynoFen
                     {
                         // Each Enum subkey is one device instance, so prefix + "\" + subkey name
                         // is its device instance ID, the same form WMI reports as DeviceID.
-                        removeID = deviceIdPrefix + "\\" + keyName.ToString();
+                        removeID = deviceIdPrefix + "\\" + keyName;
                         delFlag = true;
                         for (int j = 0; j < devices.Count; j++)
                         {
